@@ -40,7 +40,7 @@ namespace jp.norvazo.tercerog.mdk
             }
         }
 
-        public string GetDigest(string[] datas)
+        public string GetDigest(params string[] datas)
         {
             // A null or empty array gives an empty string rather than the hash of empty input.
             if (datas == null || datas.Length == 0)

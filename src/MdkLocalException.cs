@@ -14,7 +14,7 @@ namespace jp.norvazo.tercerog.mdk
         /// <param name="errCode">error code</param>
         /// <param name="replaceStr">text to be insetred</param>
         /// <param name="e">original exception</param>
-        public MdkLocalException(ILogger logger, Exception e, String errCode, String[] replaceStr)
+        public MdkLocalException(ILogger logger, Exception e, String errCode, params String[] replaceStr)
         {
             this.e = e;
             SetErrMsg(logger, errCode, replaceStr);
@@ -24,7 +24,7 @@ namespace jp.norvazo.tercerog.mdk
         /// </summary>
         /// <param name="errCode">error code</param>
         /// <param name="replaceStr">text to be insetred</param>
-        public MdkLocalException(ILogger logger, String errCode, String[] replaceStr)
+        public MdkLocalException(ILogger logger, String errCode, params String[] replaceStr)
         {
             SetErrMsg(logger, errCode, replaceStr);
         }

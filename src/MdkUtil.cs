@@ -87,6 +87,26 @@ namespace jp.norvazo.tercerog.mdk
         }
 
         /// <summary>
+        /// mask json string
+        /// </summary>
+        /// <param name="json">json string</param>
+        /// <param name="maskedItems">masked filed list</param>
+        /// <returns>json string with the masked items masked</returns>
+        public static string MaskJson(string json, string[] maskedItems)
+        {
+            var token = JsonConvert.DeserializeObject<JToken>(json, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
+            if (token is JObject)
+            {
+                ParseJavaScriptObject((JObject)token, maskedItems);
+            }
+            else if (token is JArray)
+            {
+                ParseJavaScriptArray(token, maskedItems);
+            }
+            return token.ToString(Formatting.None);
+        }
+
+        /// <summary>
         /// parse json string
         /// </summary>
         /// <param name="obj">need to operator json string</param>
