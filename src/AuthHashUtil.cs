@@ -35,8 +35,8 @@ namespace jp.norvazo.tercerog.mdk
             }
 
             // The comparison is case-sensitive, so the posted token must be lowercase hex to
-            // match.
-            return authHash.Equals((string)postedToken.Value);
+            // match, and takes the same time wherever the two differ.
+            return Util.FixedTimeEquals(authHash, (string)postedToken.Value);
             
         }
         /// <summary>

@@ -44,7 +44,7 @@ namespace jp.norvazo.tercerog.mdk
                 if (obj.TryGetValue("result", StringComparison.CurrentCultureIgnoreCase, out rstObj))
                 {
                     var rst = rstObj;
-                    obj.Remove("result");
+                    rst.Parent.Remove();
                     // The key query is lazy and reads the live object, so a name added earlier in
                     // this loop also counts as present.
                     var keys = obj.Properties().Select(p => p.Name);
@@ -91,7 +91,7 @@ namespace jp.norvazo.tercerog.mdk
                 if (obj.TryGetValue("result", StringComparison.CurrentCultureIgnoreCase, out rstObj))
                 {
                     var rst = rstObj;
-                    obj.Remove("result");
+                    rst.Parent.Remove();
                     var keys = obj.Properties().Select(p => p.Name);
                     foreach (var t in rst.Children())
                     {

@@ -62,10 +62,9 @@ namespace jp.norvazo.tercerog.mdk
                             if (line.Length < 1) continue;
                             if (line.StartsWith("#")) continue;
 
-                            // Only the text between the first and second '=' is kept as the value;
-                            // a line with no '=' or a repeated key throws and aborts the whole
-                            // load.
-                            var split = line.Split('=');
+                            // Everything after the first '=' is the value; a line with no '=' or a
+                            // repeated key throws and aborts the whole load.
+                            var split = line.Split(new[] {'='}, 2);
                             MessageTable.Add(split[0].Trim(), split[1].Trim());
                         }
                     }

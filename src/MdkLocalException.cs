@@ -15,6 +15,7 @@ namespace jp.norvazo.tercerog.mdk
         /// <param name="replaceStr">text to be insetred</param>
         /// <param name="e">original exception</param>
         public MdkLocalException(ILogger logger, Exception e, String errCode, params String[] replaceStr)
+            : base(null, e)
         {
             this.e = e;
             SetErrMsg(logger, errCode, replaceStr);
@@ -93,6 +94,12 @@ namespace jp.norvazo.tercerog.mdk
                 log.LogError(_errMsg);
             else
                 log.LogError(e, _errMsg);
+        }
+
+        /// <summary>error message, also read by callers of the standard Exception members</summary>
+        public override String Message
+        {
+            get { return _errMsg; }
         }
 
         /// <summary>

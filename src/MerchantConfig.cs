@@ -55,8 +55,8 @@ namespace jp.norvazo.tercerog.mdk
         public const string MdkErrorReturn = "1";
         public const string DummyMode = "1";
         /// <summary>
-        /// All settings live here as strings. Ini parsing uses Add, so a key that is already
-        /// present makes Add throw.
+        /// All settings live here as strings. Ini parsing skips a key that is already present,
+        /// so the first value set for a key is kept.
         /// </summary>
         private readonly Dictionary<string, string> _data = new Dictionary<string, string>();
         private string[] _commonItems = new string[0];
@@ -187,9 +187,8 @@ namespace jp.norvazo.tercerog.mdk
         /// </summary>
         private void CommonInitializer()
         {
-            // Loads built-in defaults. Lines are added with Add inside a swallowed catch. A key
-            // already set by the merchant throws, and reading of the internal ini stops at that
-            // line.
+            // Loads built-in defaults. A key already set by the merchant keeps the merchant's
+            // value, and the other defaults are still read.
             MdkInternalIni();
 
             var hostUrl = GetValue(HostUrl);
@@ -453,8 +452,8 @@ namespace jp.norvazo.tercerog.mdk
         private readonly static Regex UrlRegex = new Regex(@"http(s)?://([\w-]+)+[\w-]+(/[\w- ./?%&=]*)?");
 
         /// <summary>
-        /// Parse errors are swallowed. A duplicate key stops reading at that line, and the keys
-        /// read before it are kept.
+        /// Read errors are swallowed, and the keys read before them are kept. A repeated key
+        /// keeps its first value.
         /// </summary>
         private void ReadMdkIni(FileInfo file)
         {
@@ -478,8 +477,8 @@ namespace jp.norvazo.tercerog.mdk
         }
 
         /// <summary>
-        /// Unlike the file overload, exceptions here propagate, so a duplicate key in the string
-        /// makes the constructor throw.
+        /// Unlike the file overload, exceptions here propagate. A repeated key keeps its first
+        /// value.
         /// </summary>
         private void ReadMdkIni(string fileContents)
         {
@@ -519,8 +518,9 @@ namespace jp.norvazo.tercerog.mdk
 
         /// <summary>
         /// Blank lines and lines starting with ';', '[' or '#' are skipped; sections are ignored,
-        /// so all keys share one namespace. A line must split into exactly two parts on '='.
-        /// "K=a=b" yields three parts and is dropped, and "K=" stores an empty string.
+        /// so all keys share one namespace. A line is split on its first '=', and a line without
+        /// one is dropped. "K=a=b" stores "a=b", and "K=" stores an empty string. A key that is
+        /// already present is skipped.
         /// </summary>
         private void SetMerchantConfig(TextReader resourceReader)
         {
@@ -536,8 +536,8 @@ namespace jp.norvazo.tercerog.mdk
                     !line.StartsWith(";") && !line.StartsWith("[") && !line.StartsWith("#") &&
                     line.Length >= 1)
                 {
-                    var st = line.Split('=');
-                    if (st.Length == 2)
+                    var st = line.Split(new[] {'='}, 2);
+                    if (st.Length == 2 && !_data.ContainsKey(st[0].Trim()))
                     {
                         _data.Add(st[0].Trim(), st[1].Trim());
                     }

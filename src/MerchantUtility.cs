@@ -37,7 +37,7 @@ namespace jp.norvazo.tercerog.mdk
             // uppercase hex does not match.
             var other = BytesToHexString(hmac.ComputeHash(sContent)).ToLower();
 
-            if (Util.IsNull(other) || other != sVerify)
+            if (Util.IsNull(other) || !Util.FixedTimeEquals(other, sVerify))
             {
                 return false;
             }
@@ -67,7 +67,7 @@ namespace jp.norvazo.tercerog.mdk
             var hmac = new HMACSHA256(HexStringToBytes(secretKey));
             var other = BytesToHexString(hmac.ComputeHash(sContent)).ToLower();
 
-            if (Util.IsNull(other) || other != sVerify)
+            if (Util.IsNull(other) || !Util.FixedTimeEquals(other, sVerify))
             {
                 return false;
             }

@@ -224,5 +224,23 @@ namespace jp.norvazo.tercerog.mdk
             Match match = pattern.Match(url);
             return match.Success;
         }
+
+        /// <summary>
+        /// Compares a computed digest with a posted one in a time that does not depend on where they
+        /// first differ, so a caller cannot learn a valid digest from response times.
+        /// </summary>
+        internal static bool FixedTimeEquals(string expected, string actual)
+        {
+            if (actual == null)
+            {
+                return false;
+            }
+            var diff = expected.Length ^ actual.Length;
+            for (var i = 0; i < expected.Length && i < actual.Length; i++)
+            {
+                diff |= expected[i] ^ actual[i];
+            }
+            return diff == 0;
+        }
     }
 }

@@ -63,6 +63,17 @@ namespace tgMdk.Tests
         }
 
         [Fact]
+        public void MerchantValues_KeepEqualsSignsAndReplaceOnlyTheirOwnDefaults()
+        {
+            var config = new MerchantConfig(NullLogger.Instance, Ini(443, "MERCHANT_SECRET_KEY=ab/c+d==", "ADD_URL_PAYMENT=pay2"));
+
+            Assert.Equal("ab/c+d==", config.GetValue("MERCHANT_SECRET_KEY"));
+            Assert.Equal("pay2", config.GetValue("ADD_URL_PAYMENT"));
+            Assert.Equal("1.0.0", config.GetValue("MDK_VERSION"));
+            Assert.Contains("CARDNUMBER", config.MaskedItems);
+        }
+
+        [Fact]
         public void MissingIniFile_GivesMB01()
         {
             var ex = Assert.Throws<MdkLocalException>(() => new MerchantConfig(NullLogger.Instance, new FileInfo("/nonexistent/mdk.ini")));
