@@ -67,9 +67,9 @@ namespace jp.norvazo.tercerog.mdk
             }
             dataBuilder.Append(merchantPw);
 
-            using (var sha64 = SHA256.Create())
+            using (var sha256 = SHA256.Create())
             {
-                var hash = sha64.ComputeHash(Encoding.UTF8.GetBytes(dataBuilder.ToString()));
+                var hash = sha256.ComputeHash(Encoding.UTF8.GetBytes(dataBuilder.ToString()));
 
                 var sb = new StringBuilder();
                 foreach (var d in hash)

@@ -32,7 +32,7 @@ namespace jp.norvazo.tercerog.mdk
         /// <returns>object instance</returns>
         public Object SetResponseProperties(string resultJson, Object response)
         {
-            var resposneType = response.GetType();
+            var responseType = response.GetType();
             var responseJson = JsonConvert.DeserializeObject(resultJson);
             // Only a top-level object is flattened; arrays and scalars are deserialised as
             // received.
@@ -62,15 +62,15 @@ namespace jp.norvazo.tercerog.mdk
                 }
             }
 
-            response = JsonConvert.DeserializeObject(resultJson, resposneType);
+            response = JsonConvert.DeserializeObject(resultJson, responseType);
 
-            var xmlProperty = resposneType.GetProperty("ResultXml");
+            var xmlProperty = responseType.GetProperty("ResultXml");
             if (xmlProperty != null)
             {
                 // The masked copy is the flattened JSON, so ResultXml holds text, not XML, with
                 // configured items hidden.
-                var filtedContent = MdkUtil.MaskJson(resultJson, _merchantConfig.MaskedItems);
-                xmlProperty.SetValue(response, filtedContent, null);
+                var maskedContent = MdkUtil.MaskJson(resultJson, _merchantConfig.MaskedItems);
+                xmlProperty.SetValue(response, maskedContent, null);
             }
             return response;
         }
@@ -82,7 +82,7 @@ namespace jp.norvazo.tercerog.mdk
         /// <returns>object instance</returns>
         public T SetResponseProperties<T>(string resultJson, T response) where T : IResponseDto
         {
-            var resposneType = response.GetType();
+            var responseType = response.GetType();
             var responseJson = JsonConvert.DeserializeObject(resultJson);
             if (responseJson.GetType() == typeof (JObject))
             {
@@ -109,11 +109,11 @@ namespace jp.norvazo.tercerog.mdk
             // replaced.
             response = JsonConvert.DeserializeObject<T>(resultJson);
 
-            var xmlProperty = resposneType.GetProperty("ResultXml");
+            var xmlProperty = responseType.GetProperty("ResultXml");
             if (xmlProperty != null)
             {
-                var filtedContent = MdkUtil.MaskJson(resultJson, _merchantConfig.MaskedItems);
-                xmlProperty.SetValue(response, filtedContent, null);
+                var maskedContent = MdkUtil.MaskJson(resultJson, _merchantConfig.MaskedItems);
+                xmlProperty.SetValue(response, maskedContent, null);
             }
             return response;
         }

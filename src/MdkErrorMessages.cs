@@ -83,16 +83,16 @@ namespace jp.norvazo.tercerog.mdk
         /// get value from message catalog
         /// </summary>
         /// <param name="messageCode">message code</param>
-        /// <param name="replceStr">replace strings</param>
+        /// <param name="replaceStr">replace strings</param>
         /// <returns>message (if value not found from message catalog then return null)</returns>
-        public static string GetValue(string messageCode, string[] replceStr)
+        public static string GetValue(string messageCode, string[] replaceStr)
         {
             // An unknown code leaves rt null; placeholders are filled only for a found message.
             string rt;
             MessageTable.TryGetValue(messageCode, out rt);
             if (!Util.IsNull(rt))
             {
-                rt = Util.Replace(rt, replceStr);
+                rt = Util.Replace(rt, replaceStr);
             }
             return rt;
         }

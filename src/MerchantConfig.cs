@@ -379,10 +379,10 @@ namespace jp.norvazo.tercerog.mdk
         /// </summary>
         public int? GetIntValue(string key)
         {
-            int antLogInterval;
-            if (_data.ContainsKey(key) && int.TryParse(_data[key], out antLogInterval))
+            int intValue;
+            if (_data.ContainsKey(key) && int.TryParse(_data[key], out intValue))
             {
-                return antLogInterval;
+                return intValue;
             }
 
             return null;
@@ -440,8 +440,8 @@ namespace jp.norvazo.tercerog.mdk
         {
             var mdkVersion = GetValue(MdkVersion);
             var mdkDtoVersion = GetValue(MdkDtoVersion);
-            var phpVersion = RuntimeInformation.FrameworkDescription;
-            return "NorvaZoMDK/" + mdkVersion + " (DotNet " + phpVersion + ")";
+            var frameworkDescription = RuntimeInformation.FrameworkDescription;
+            return "NorvaZoMDK/" + mdkVersion + " (DotNet " + frameworkDescription + ")";
         }
 
         private readonly static Regex UrlPatternSsl = new Regex(@"^https://[^/:]+:\d{2,5}/*.*$");

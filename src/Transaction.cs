@@ -529,7 +529,7 @@ namespace jp.norvazo.tercerog.mdk
             // PAYNOWID_SERVICE_TYPE is a comma-separated list. When the service type matches one
             // entry exactly (case-sensitive, no trimming), the VTID path and version replace the
             // payment path and version.
-            if (Array.Exists(_merchantConfig.GetValue("PAYNOWID_SERVICE_TYPE").Split(new char[] { ',' }), MatchSericeType => MatchSericeType.Equals(sServiceType)))
+            if (Array.Exists(_merchantConfig.GetValue("PAYNOWID_SERVICE_TYPE").Split(new char[] { ',' }), paynowidServiceType => paynowidServiceType.Equals(sServiceType)))
             {
                 addUrlPayment = _merchantConfig.GetValue("ADD_URL_VTID");
                 addUrlPaymentVersion = _merchantConfig.GetValue("ADD_URL_VTID_VERSION");
@@ -602,8 +602,8 @@ namespace jp.norvazo.tercerog.mdk
                 // The assembly-qualified name is split at its first comma, which leaves the
                 // assembly part ("Assembly, Version=..., ..."). The response type is therefore
                 // looked up only in the same assembly as the request type.
-                string[] assembliName = ((string)requestDto.GetType().AssemblyQualifiedName).Split(new char[] { ',' }, 2);
-                Assembly asm = Assembly.Load(new AssemblyName(assembliName.Last()));
+                string[] assemblyName = ((string)requestDto.GetType().AssemblyQualifiedName).Split(new char[] { ',' }, 2);
+                Assembly asm = Assembly.Load(new AssemblyName(assemblyName.Last()));
                 // When no such type exists, type is null, CreateInstance throws, and null is
                 // returned to the caller after logging.
                 Type type = asm.GetType(sResponseDtoName);

@@ -58,24 +58,24 @@ namespace jp.norvazo.tercerog.mdk
         ///  <para>ダイナミック文字列の置換を行う（置き換え対象の文字列中に含まれる formatを配列内の要素に置き換える)とする</para><br/>
         /// </summary>
         /// <param name="message">格納している文言</param>
-        /// <param name="replceStr">置き換える文字</param>
+        /// <param name="replaceStr">置き換える文字</param>
         /// <returns>格納している文言</returns>
         /// <remarks>
         /// ダイナミック文字列の置換を行う（置き換え対象の "{x}" の文字列中に含まれる formatを配列内の要素に置き換える)とする。<br/>
         /// </remarks>
-        public static string Replace(string message, string[] replceStr)
+        public static string Replace(string message, string[] replaceStr)
         {
-            if (replceStr == null || replceStr.Length == 0)
+            if (replaceStr == null || replaceStr.Length == 0)
             {
                 return message;
             }
 
-            for (int i = 0; i < replceStr.Length; i++)
+            for (int i = 0; i < replaceStr.Length; i++)
             {
                 // Placeholders are numbered by array index. {0} takes element 0, and an index with
                 // no matching element is left as it is. For example, "a{0}b{1}" with ["X"] gives
                 // "aXb{1}".
-                message = message.Replace("{" + i + "}", replceStr[i]);
+                message = message.Replace("{" + i + "}", replaceStr[i]);
             }
 
             return message;
