@@ -36,7 +36,7 @@ namespace jp.norvazo.tercerog.mdk
 
             // The comparison is case-sensitive, so the posted token must be lowercase hex to
             // match, and takes the same time wherever the two differ.
-            return Util.FixedTimeEquals(authHash, (string)postedToken.Value);
+            return Util.FixedTimeEquals(authHash, postedToken.Value);
             
         }
         /// <summary>
@@ -76,8 +76,7 @@ namespace jp.norvazo.tercerog.mdk
                 {
                     // Each byte becomes two lowercase hex digits, e.g. 0x0a gives "0a", so the
                     // digest is always 64 characters.
-                    var ss = String.Format("{0:x2}", d);
-                    sb.Append(ss);
+                    sb.Append(String.Format("{0:x2}", d));
                 }
                 return sb.ToString();
             }

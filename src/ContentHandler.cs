@@ -39,11 +39,10 @@ namespace jp.norvazo.tercerog.mdk
             if (responseJson.GetType() == typeof (JObject))
             {
                 JObject obj = (JObject)responseJson;
-                JToken rstObj;
+                JToken rst;
                 // The "result" key is matched ignoring case, so "Result" is also unwrapped.
-                if (obj.TryGetValue("result", StringComparison.CurrentCultureIgnoreCase, out rstObj))
+                if (obj.TryGetValue("result", StringComparison.CurrentCultureIgnoreCase, out rst))
                 {
-                    var rst = rstObj;
                     rst.Parent.Remove();
                     // The key query is lazy and reads the live object, so a name added earlier in
                     // this loop also counts as present.
@@ -87,10 +86,9 @@ namespace jp.norvazo.tercerog.mdk
             if (responseJson.GetType() == typeof (JObject))
             {
                 JObject obj = (JObject)responseJson;
-                JToken rstObj;
-                if (obj.TryGetValue("result", StringComparison.CurrentCultureIgnoreCase, out rstObj))
+                JToken rst;
+                if (obj.TryGetValue("result", StringComparison.CurrentCultureIgnoreCase, out rst))
                 {
-                    var rst = rstObj;
                     rst.Parent.Remove();
                     var keys = obj.Properties().Select(p => p.Name);
                     foreach (var t in rst.Children())

@@ -27,8 +27,7 @@ namespace jp.norvazo.tercerog.mdk
 
             foreach (var item in maskedItems)
             {
-                int iflg = string.Compare(fieldName, item, StringComparison.OrdinalIgnoreCase);
-                if (iflg == 0)
+                if (string.Compare(fieldName, item, StringComparison.OrdinalIgnoreCase) == 0)
                 {
                     return true;
                 }
@@ -149,7 +148,7 @@ namespace jp.norvazo.tercerog.mdk
 
             foreach (var kv in maskeds)
             {
-                obj[kv.Key] = (JToken)GetMaskedValue(kv.Key, kv.Value, maskedItems);
+                obj[kv.Key] = GetMaskedValue(kv.Key, kv.Value, maskedItems);
             }
         }
 

@@ -439,7 +439,6 @@ namespace jp.norvazo.tercerog.mdk
         public string GetUserAgent()
         {
             var mdkVersion = GetValue(MdkVersion);
-            var mdkDtoVersion = GetValue(MdkDtoVersion);
             var frameworkDescription = RuntimeInformation.FrameworkDescription;
             return "NorvaZoMDK/" + mdkVersion + " (DotNet " + frameworkDescription + ")";
         }

@@ -104,8 +104,7 @@ namespace jp.norvazo.tercerog.mdk
             {
                 // "X2" gives two uppercase digits per byte, e.g. 10 becomes "0A"; callers
                 // lowercase the result.
-                var h = bytes[i].ToString("X2");
-                sb.Append(h);
+                sb.Append(bytes[i].ToString("X2"));
             }
             return sb.ToString();
         }

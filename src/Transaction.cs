@@ -602,14 +602,13 @@ namespace jp.norvazo.tercerog.mdk
                 // The assembly-qualified name is split at its first comma, which leaves the
                 // assembly part ("Assembly, Version=..., ..."). The response type is therefore
                 // looked up only in the same assembly as the request type.
-                string[] assemblyName = ((string)requestDto.GetType().AssemblyQualifiedName).Split(new char[] { ',' }, 2);
+                string[] assemblyName = requestDto.GetType().AssemblyQualifiedName.Split(new char[] { ',' }, 2);
                 Assembly asm = Assembly.Load(new AssemblyName(assemblyName.Last()));
                 // When no such type exists, type is null, CreateInstance throws, and null is
                 // returned to the caller after logging.
                 Type type = asm.GetType(sResponseDtoName);
 
-                object instance = Activator.CreateInstance(type);
-                return instance;
+                return Activator.CreateInstance(type);
             }
             catch (Exception ex)
             {

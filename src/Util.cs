@@ -95,7 +95,7 @@ namespace jp.norvazo.tercerog.mdk
             // NumberStyles.Any with the current culture accepts signs, thousands separators,
             // currency symbols and exponents. For example, "1,000" is numeric where the culture
             // uses "," for grouping.
-            return Double.TryParse(stTarget, System.Globalization.NumberStyles.Any, null, out dNum);
+            return Double.TryParse(stTarget, NumberStyles.Any, null, out dNum);
         }
 
         /// <summary>
@@ -109,8 +109,7 @@ namespace jp.norvazo.tercerog.mdk
         public static bool IsNumeric(object oTarget)
         {
             // A null argument throws here, because ToString is called before the numeric check.
-            String sTarget = oTarget.ToString();
-            return IsNumeric(sTarget);
+            return IsNumeric(oTarget.ToString());
         }
 
         /// <summary>
@@ -221,8 +220,7 @@ namespace jp.norvazo.tercerog.mdk
         {
             // Match succeeds on any substring match, so the pattern needs anchors if the whole URL
             // must match.
-            Match match = pattern.Match(url);
-            return match.Success;
+            return pattern.Match(url).Success;
         }
 
         /// <summary>
