@@ -429,7 +429,7 @@ namespace jp.norvazo.tercerog.mdk
 
         public bool IsMdkErrorReturn()
         {
-            return "1".Equals(GetValue(MerchantConfig.MdkErrorMode));
+            return MdkErrorReturn.Equals(GetValue(MerchantConfig.MdkErrorMode));
         }
 
         /// <summary>

@@ -116,7 +116,7 @@ namespace jp.norvazo.tercerog.mdk
                 _logger.LogInformation("=========== user agent       ==> " + sUserAgent);
 
                 //通信エラー時の確認
-                if ("1" == _merchantConfig.GetValue("MDK_ERROR_MODE"))
+                if (MerchantConfig.MdkErrorReturn == _merchantConfig.GetValue("MDK_ERROR_MODE"))
                 {
                     // When MDK_ERROR_MODE is "1", every request stops here with MA99 before
                     // anything is sent.
@@ -225,7 +225,7 @@ namespace jp.norvazo.tercerog.mdk
                 _logger.LogInformation("=========== user agent       ==> " + sUserAgent);
 
                 //通信エラー時の確認
-                if ("1" == _merchantConfig.GetValue("MDK_ERROR_MODE"))
+                if (MerchantConfig.MdkErrorReturn == _merchantConfig.GetValue("MDK_ERROR_MODE"))
                 {
                     throw new MdkLocalException(_logger, "MA99", "");
                 }
@@ -328,7 +328,7 @@ namespace jp.norvazo.tercerog.mdk
                 _logger.LogInformation("=========== user agent       ==> " + sUserAgent);
 
                 //通信エラー時の確認
-                if ("1" == _merchantConfig.GetValue("MDK_ERROR_MODE"))
+                if (MerchantConfig.MdkErrorReturn == _merchantConfig.GetValue("MDK_ERROR_MODE"))
                 {
                     throw new MdkLocalException(_logger, "MA99", "");
                 }
@@ -447,7 +447,7 @@ namespace jp.norvazo.tercerog.mdk
                 _logger.LogInformation("=========== user agent       ==> " + sUserAgent);
 
                 //通信エラー時の確認
-                if ("1" == _merchantConfig.GetValue("MDK_ERROR_MODE"))
+                if (MerchantConfig.MdkErrorReturn == _merchantConfig.GetValue("MDK_ERROR_MODE"))
                 {
                     throw new MdkLocalException(_logger, "MA99", "");
                 }
@@ -558,7 +558,7 @@ namespace jp.norvazo.tercerog.mdk
             }
 
             //3G Payment Gateway ダミー環境で利用する場合の追加処理
-            if ("1" == _merchantConfig.GetValue("DUMMY_REQUEST"))
+            if (MerchantConfig.DummyMode == _merchantConfig.GetValue("DUMMY_REQUEST"))
             {
                 // The dummy prefix is added last, so it wraps any search suffix. For example,
                 // "<payment>" becomes "test-<payment>-searchbyid".
